@@ -1,0 +1,65 @@
+// Stand-in for the Facebook SDK: a plain sign-in that is logged in as the /me profile the host sets
+// (a JSON object) and answers /me with it; with no profile set, the login is refused.
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace Facebook
+{
+  public delegate void InitDelegate();
+
+  public delegate void FacebookDelegate(FBResult result);
+
+  public enum HttpMethod { GET }
+
+  /// <summary>
+  /// A reply's text, or its error.
+  /// </summary>
+  public class FBResult {
+    public readonly string Text, Error;
+
+    public FBResult(string text, string error)
+    {
+      Text = text;
+      Error = error;
+    }
+  }
+
+  /// <summary>
+  /// The Facebook calls, answered at once.
+  /// </summary>
+  public static class FB {
+    /// The /me profile of the player the host signs in, or null to refuse the login.
+    public static string profile;
+
+    public static bool IsInitialized { get; private set; }
+
+    public static bool IsLoggedIn { get; private set; }
+
+    public static void Init(InitDelegate onInitComplete)
+    {
+      IsInitialized = true;
+      onInitComplete();
+    }
+
+    public static void Login(string scope, FacebookDelegate callback)
+    {
+      IsLoggedIn = profile != null;
+      callback(new FBResult(profile, IsLoggedIn ? null : "login refused"));
+    }
+
+    public static void API(string query, HttpMethod method, FacebookDelegate callback)
+    {
+      callback(IsLoggedIn ? new FBResult(profile, null) : new FBResult(null, "not logged in"));
+    }
+  }
+}
+
+namespace Facebook.MiniJSON
+{
+  public static class Json {
+    public static object Deserialize(string json)
+    {
+      return JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
+    }
+  }
+}
