@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Reflection;
 using System.Text;
 
@@ -9,15 +10,21 @@ using UnityEngine.UI;
 using Facebook;
 
 /// <summary>
-/// Does Unity's part: starts the account server stand-in, builds the scene, then clicks and types what
-/// standard input says, one action a line, and prints the panel after each.
+/// Does Unity's part: runs the panel from standard input, one action a line, and prints it after each.
 /// </summary>
 public static class Example {
 
   public static void Main(string[] args)
   {
     string url = args.Length > 0 ? args[0] : "http://localhost:8765/";
-    new AccountServer(url);
+    try
+    {
+      new AccountServer(url);
+    }
+    catch (HttpListenerException)
+    {
+      Console.WriteLine("account server already at " + url);
+    }
     PnlLogin panel = BuildScene(url);
     Console.WriteLine(Print(panel));
     string line;
@@ -29,7 +36,7 @@ public static class Example {
   }
 
   /// <summary>
-  /// The scene's objects with their settings, wired as the scene wires them, and the login panel opened.
+  /// The scene's objects, set and wired, and the login panel opened.
   /// </summary>
   public static PnlLogin BuildScene(string url)
   {
@@ -61,8 +68,7 @@ public static class Example {
   }
 
   /// <summary>
-  /// Types into a field ("inputEmail TEXT") or clicks a button that shows and is interactable
-  /// ("btnFacebook JSON" signs in to Facebook as that /me profile; alone, the sign-in is refused).
+  /// Types into a field, or clicks a button that shows and is interactable.
   /// </summary>
   public static void Act(PnlLogin panel, string action)
   {
@@ -81,9 +87,6 @@ public static class Example {
     }
   }
 
-  /// <summary>
-  /// Each shown field of the panel, the message panel's text when it shows, and whether loading shows.
-  /// </summary>
   public static string Print(PnlLogin panel)
   {
     StringBuilder print = new StringBuilder();

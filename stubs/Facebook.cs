@@ -15,13 +15,7 @@ namespace Facebook
   /// A reply's text, or its error.
   /// </summary>
   public class FBResult {
-    public readonly string Text, Error;
-
-    public FBResult(string text, string error)
-    {
-      Text = text;
-      Error = error;
-    }
+    public string Text, Error;
   }
 
   /// <summary>
@@ -44,12 +38,12 @@ namespace Facebook
     public static void Login(string scope, FacebookDelegate callback)
     {
       IsLoggedIn = profile != null;
-      callback(new FBResult(profile, IsLoggedIn ? null : "login refused"));
+      callback(new FBResult { Text = profile, Error = IsLoggedIn ? null : "login refused" });
     }
 
     public static void API(string query, HttpMethod method, FacebookDelegate callback)
     {
-      callback(IsLoggedIn ? new FBResult(profile, null) : new FBResult(null, "not logged in"));
+      callback(new FBResult { Text = profile, Error = IsLoggedIn ? null : "not logged in" });
     }
   }
 }

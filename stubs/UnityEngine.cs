@@ -13,7 +13,6 @@ namespace UnityEngine
   /// </summary>
   public class GameObject {
     public string name;
-    private bool active = true;
     private readonly List<Component> components = new List<Component>();
 
     public GameObject(string name)
@@ -23,11 +22,11 @@ namespace UnityEngine
 
     public GameObject gameObject { get { return this; } }
 
-    public bool activeSelf { get { return active; } }
+    public bool activeSelf { get; private set; } = true;
 
     public void SetActive(bool value)
     {
-      active = value;
+      activeSelf = value;
     }
 
     public T AddComponent<T>() where T : Component
@@ -113,17 +112,12 @@ namespace UnityEngine
     public static T Load<T>(string path) where T : TextAsset
     {
       string[] files = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources"), path + ".*");
-      return files.Length == 0 ? null : (T)new TextAsset(File.ReadAllText(files[0]));
+      return files.Length == 0 ? null : (T)new TextAsset { text = File.ReadAllText(files[0]) };
     }
   }
 
   public class TextAsset {
-    public readonly string text;
-
-    public TextAsset(string text)
-    {
-      this.text = text;
-    }
+    public string text;
   }
 
   /// <summary>
