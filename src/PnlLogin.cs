@@ -263,7 +263,7 @@ public class PnlLogin : MonoBehaviour {
       else
         Calbevia.Instance.facebookEmail = string.Empty;
       // Any gender other than "male", including a missing one, is stored as "F".
-      if ((string)data["gender"] == "male")
+      if (data.ContainsKey("gender") && (string)data["gender"] == "male")
         Calbevia.Instance.facebookGender = "M";
       else
         Calbevia.Instance.facebookGender = "F";
@@ -280,8 +280,7 @@ public class PnlLogin : MonoBehaviour {
     // The loading panel is shown before the checks, so every early return must hide it again.
     Calbevia.Instance.pnlLoading.ShowPanel(true);
 
-    // Sign-up trims both fields, but Login sends them as typed. A password saved here with spaces
-    // around it was saved without them.
+    // Sign-up and Login both trim the fields, so a password is sent without spaces around it.
     string password = inputPassword.text.Trim();
     string email = inputEmail.text.Trim();
     if (email == string.Empty || password == string.Empty)
@@ -317,9 +316,8 @@ public class PnlLogin : MonoBehaviour {
       return;
     }
 
-    // The trimmed password is compared with the untrimmed confirmation. For example, "abcde " and
-    // "abcde " do not match.
-    if (password != inputPasswordConfirm.text)
+    // The confirmation is trimmed like the password before they are compared.
+    if (password != inputPasswordConfirm.text.Trim())
     {
       txtError.text = GnLanguage.Get("BOTH_PASSWORD_FIELD_MUST_MATCH");
       txtError.color = Calbevia.RED_COLOR;
@@ -366,8 +364,8 @@ public class PnlLogin : MonoBehaviour {
     txtError.color = Calbevia.BLACK_COLOR;
     Calbevia.Instance.pnlLoading.ShowPanel(true);
 
-    string password = inputPassword.text;
-    string email = inputEmail.text;
+    string password = inputPassword.text.Trim();
+    string email = inputEmail.text.Trim();
     if (email == string.Empty || password == string.Empty)
     {
       txtError.text = GnLanguage.Get("PLEASE_FILL_IN_ALL_FIELDS");
@@ -389,9 +387,6 @@ public class PnlLogin : MonoBehaviour {
 
   private void getToken(string res)
   {
-    // The session flag is set before the reply is inspected, so an error reply also leaves it
-    // true.
-    Calbevia.Instance.isLoginThisSession = true;
     Calbevia.Instance.pnlLoading.ShowPanel(false);
 
     JSONNode dataNode = JSONNode.Parse(res);
@@ -418,6 +413,7 @@ public class PnlLogin : MonoBehaviour {
       return;
     }
 
+    Calbevia.Instance.isLoginThisSession = true;
     Calbevia.Instance.token = (string)dataNode["access_token"];
     if (Calbevia.Instance.OnLoginFunc != null) Calbevia.Instance.OnLoginFunc();
   }

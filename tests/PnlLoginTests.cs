@@ -66,7 +66,7 @@ public class PnlLoginTests {
   [Fact]
   public void SignUpStoresTheTokenAndShowsAServerError()
   {
-    Fill("signup@example.com", "abcde", "abcde");
+    Fill("signup@example.com", "abcde ", "abcde ");
     panel.Signup();
     Assert.NotNull(Calbevia.Instance.token);
     Assert.Equal(1, logins);
@@ -96,9 +96,10 @@ public class PnlLoginTests {
   [Fact]
   public void LogInStoresTheTokenOrShowsIncorrectEmailPassword()
   {
-    Fill("login@example.com", "abcde", "abcde");
+    Fill("login@example.com", "abcde ", "abcde ");
     panel.Login();
     Assert.Equal(GnLanguage.Get("INCORRECT_EMAIL_PASSWORD"), panel.txtError.text);
+    Assert.False(Calbevia.Instance.isLoginThisSession);
     panel.Signup();
     panel.DisplaySignIn();
     panel.inputPassword.text = "wrong";
@@ -107,7 +108,7 @@ public class PnlLoginTests {
     Assert.Equal(Calbevia.RED_COLOR, panel.txtError.color);
     Assert.Equal(1, logins);
     Calbevia.Instance.token = null;
-    panel.inputPassword.text = "abcde";
+    panel.inputPassword.text = "abcde ";
     panel.Login();
     Assert.NotNull(Calbevia.Instance.token);
     Assert.Equal(2, logins);
@@ -116,8 +117,9 @@ public class PnlLoginTests {
   [Fact]
   public void FacebookSignsUpANewProfileThenLogsIn()
   {
-    FB.profile = "{\"name\": \"Bo\", \"email\": \"bo@example.com\", \"gender\": \"male\", \"token_for_business\": \"fb-bo\"}";
+    FB.profile = "{\"name\": \"Bo\", \"email\": \"bo@example.com\", \"token_for_business\": \"fb-bo\"}";
     panel.LoginToFacebook();
+    Assert.Equal("F", Calbevia.Instance.facebookGender);
     Assert.Equal("bo@example.com", panel.inputEmail.text);
     Assert.False(panel.btnFacebook.interactable);
     Assert.Equal(0, logins);
