@@ -70,7 +70,7 @@ public static class Example {
   /// <summary>
   /// Types into a field, or clicks a button that shows and is interactable.
   /// </summary>
-  public static void Act(PnlLogin panel, string action)
+  private static void Act(PnlLogin panel, string action)
   {
     string[] words = action.Split(' ', 2);
     string text = words.Length > 1 ? words[1] : string.Empty;
@@ -87,7 +87,7 @@ public static class Example {
     }
   }
 
-  public static string Print(PnlLogin panel)
+  private static string Print(PnlLogin panel)
   {
     StringBuilder print = new StringBuilder();
     foreach (FieldInfo field in typeof(PnlLogin).GetFields())
