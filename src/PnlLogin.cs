@@ -135,7 +135,7 @@ public class PnlLogin : MonoBehaviour {
     }
 
     Calbevia.Instance.isLoginThisSession = true;
-    Calbevia.Instance.token = (string)dataNode["access_token"];
+    Calbevia.Instance.token = dataNode["access_token"];
     if (Calbevia.Instance.OnLoginFunc != null) Calbevia.Instance.OnLoginFunc();
   }
 
@@ -414,7 +414,7 @@ public class PnlLogin : MonoBehaviour {
     }
 
     Calbevia.Instance.isLoginThisSession = true;
-    Calbevia.Instance.token = (string)dataNode["access_token"];
+    Calbevia.Instance.token = dataNode["access_token"];
     if (Calbevia.Instance.OnLoginFunc != null) Calbevia.Instance.OnLoginFunc();
   }
 
